@@ -142,8 +142,9 @@ namespace GSuiteImporter
                     rs.Update(Missing.Value, Missing.Value);
                     count++;
                 }
-                // Save writes to the same path given to Open; if that file already exists the call
-                // fails and is only logged.
+                // Save writes to the same path given to Open and fails on an existing file, so the
+                // previous export's file is removed first.
+                System.IO.File.Delete(outputFileName);
                 rs.Save(outputFileName, PersistFormatEnum.adPersistXML);
                 MqEventLog.LogWarning("outputFileName:" + outputFileName.ToString());
 

@@ -53,9 +53,10 @@ namespace GSuiteImporter
 
             await Task.Run(() =>
             {
-                // Looks up the raw key, while StoreAsync saves under the type-prefixed key, so
-                // this can miss; Remove of a null item is a no-op on List.
-                var item = SessionGsuite.Credentials.Where(y => y.Key == key).FirstOrDefault();
+                // Looks up the type-prefixed key that StoreAsync saves under; Remove of a null item
+                // is a no-op on List.
+                var generatedKey = GenerateStoredKey(key, typeof(T));
+                var item = SessionGsuite.Credentials.Where(y => y.Key == generatedKey).FirstOrDefault();
 
 
                 SessionGsuite.Credentials.Remove(item);

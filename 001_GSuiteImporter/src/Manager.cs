@@ -16,8 +16,8 @@ using System.Collections.Generic;
 namespace GSuiteImporter
 {
     /// <summary>
-    /// Wraps Directory API listing for one account id; _service must be set through an overload
-    /// taking a DirectoryService before the parameterless calls return anything.
+    /// Wraps Directory API listing for one account id; the parameterless calls use the service set
+    /// through an overload taking a DirectoryService, or else build one with AuthGoogleDirectory.
     /// </summary>
     public class Manager
     {
@@ -32,8 +32,7 @@ namespace GSuiteImporter
             _key = key;
         }
         /// <summary>
-        /// Returns null when no service is set; only the first page is read, so at most 50 devices
-        /// come back.
+        /// Only the first page is read, so at most 50 devices come back.
         /// </summary>
         public async Task<IList<MobileDevice>> GetMobileDevices()
         {
@@ -42,7 +41,7 @@ namespace GSuiteImporter
             {
                 mobileDevices = await Task.Run(() =>
                 {
-                    if (_service != null)
+                    if (_service != null || AuthGoogleDirectory() != null)
                     {
                         var request = _service.Mobiledevices.List(_user);
                         request.MaxResults = 50;
@@ -84,7 +83,7 @@ namespace GSuiteImporter
             {
                 chromeOsDevices = await Task.Run(() =>
                 {
-                    if (_service != null)
+                    if (_service != null || AuthGoogleDirectory() != null)
                     {
                         // No page size is set, so only the API's default first page is returned.
                         var request = _service.Chromeosdevices.List(_user);
@@ -118,7 +117,7 @@ namespace GSuiteImporter
             IList<User> users = null;
             try
             {
-                if (_service != null)
+                if (_service != null || AuthGoogleDirectory() != null)
                 {
                     var request = _service.Users.List();
                     request.Customer = _user;
@@ -138,8 +137,8 @@ namespace GSuiteImporter
         }
 
         /// <summary>
-        /// Private and not called from the shown code; builds the service through interactive OAuth
-        /// with tokens kept in EFDataStore.
+        /// Called when no service was handed in; builds the service through interactive OAuth with
+        /// tokens kept in EFDataStore, so a token stored under _user is used without a browser.
         /// </summary>
         private DirectoryService AuthGoogleDirectory()
         {

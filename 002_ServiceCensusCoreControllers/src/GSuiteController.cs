@@ -119,6 +119,7 @@ namespace ServiceCensusCore.Controllers
 
                     var mDevices = await _manager.GetMobileDevices(ds);
                     mobileDevices = mDevices;
+                    _converter = new Converter(SessionResources.CensusSession.CurrentProject);
                     _converter.ConvertToVNXML<MobileDevice>(_strPath + "MobileDevices\\MobileDevices.xml", mobileDevices);
 
                     return Json(new

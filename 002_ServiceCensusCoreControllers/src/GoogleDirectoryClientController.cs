@@ -57,6 +57,7 @@ namespace ServiceCensusCore.Controllers
                 _settingsManager.GetGSuiteSettings();
                 _converter = new GSuiteImporter.Converter(SessionResources.CensusSession.CurrentProject);
                 _importTool = new GSuite.ImportTool();
+                _manager = new GSuite.Manager(SessionResources.GSuiteCredentials.API_DirectoryCustomerId, SessionResources.GSuiteCredentials.API_DirectoryKEY);
             }
         }
 
@@ -65,6 +66,7 @@ namespace ServiceCensusCore.Controllers
         {
             OperationResult<IList<GoogleData.User>> result = new OperationResult<IList<GoogleData.User>>();
 
+            this.initialize("admin");
             IList<GoogleData.User> usersResult = _manager.GetUsers();
             result.Data = usersResult;
 
@@ -85,7 +87,7 @@ namespace ServiceCensusCore.Controllers
         }
 
         [HttpPost, Route("GoogleDirectory/MobileDevicesToXML")]
-        public OperationResult MobileDevicesToXML([FromBody]string bravovioUser)
+        public async Task<OperationResult> MobileDevicesToXML([FromBody]string bravovioUser)
         {
             OperationResult result = new OperationResult();
             try
@@ -96,6 +98,8 @@ namespace ServiceCensusCore.Controllers
                     this.initialize(bravovioUser);
 
                     _manager = new GSuite.Manager(SessionResources.GSuiteCredentials.API_DirectoryCustomerId, SessionResources.GSuiteCredentials.API_DirectoryKEY);
+                    IList<GoogleData.MobileDevice> mobileDevices = await _manager.GetMobileDevices();
+                    _converter.ConvertToVNXML<GoogleData.MobileDevice>(_strPath + "MobileDevices\\MobileDevices.xml", mobileDevices);
                     result.Result = true;
                 }
                 else

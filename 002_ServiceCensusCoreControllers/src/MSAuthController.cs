@@ -53,7 +53,7 @@ namespace ServiceCensusCore.Controllers
 
             parameters["api-version"] = "1.6";
 
-            var uri = "https://graph.windows.net/myorganization/users?" + parameters;
+            var uri = System.Configuration.ConfigurationManager.AppSettings["DirectoryUsersUrl"] + "?" + parameters;
             var response = await httpClient.GetAsync(uri);
 
             if (response.Content != null)

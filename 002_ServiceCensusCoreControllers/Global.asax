@@ -1,0 +1,1 @@
+<%@ Application Inherits="ServiceCensusCore.Controllers.MvcApplication" Language="C#" %>
