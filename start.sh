@@ -7,8 +7,8 @@ cd "$(dirname "$0")"
 [ "$1" = --no-build ] || dotnet build Backend.slnx -v q -nologo
 ROOT=$PWD/002_ServiceCensusCoreControllers
 WORK=$PWD/work
-pkill -f "/applications=/:$ROOT" || true
-pkill -f "nginx -c $WORK/nginx.conf" || true
+pkill -f "socket=tcp:127.0.0.1:9000" || true
+pkill -f "nginx -c .*/work/nginx.conf" || true
 sleep 1
 # Mono looks for the import program under its literal name, then starts it from C:/.../MqAccounts.exe.
 TOOL="C:/Program Files (x86)/Vector/ConnectTools/MqAccounts.exe"
