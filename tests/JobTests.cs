@@ -15,8 +15,8 @@ namespace Tests
     /// </summary>
     public class JobTests : IClassFixture<ServiceFixture>
     {
-        private const string MobileXml = @"MobileDevices\MobileDevices.xml";
-        private const string ChromeXml = @"ChromeOsDevices\ChomeOSDevices.xml";
+        private const string MobileXml = "MobileDevices.xml";
+        private const string ChromeXml = "ChomeOSDevices.xml";
         private readonly ServiceFixture _service;
 
         public JobTests(ServiceFixture service)
@@ -89,21 +89,21 @@ namespace Tests
         [Fact]
         public void GSuiteMobileDevicesToXmlWritesTheFile()
         {
-            File.Delete(_service.Export(MobileXml));
+            _service.DeleteExport(MobileXml);
             Assert.True((bool)Read(_service.Client.PostAsync("/GSuite/MobileDevicesToXML", new StringContent("")).Result)["success"]);
-            Assert.Equal(2, ServiceFixture.Rows(_service.Export(MobileXml)).Count);
+            Assert.Equal(2, _service.ExportRows(MobileXml).Count);
         }
 
         [Fact]
         public void GSuiteChromeOsDevicesToXmlExportsAndRunsBothImports()
         {
-            File.Delete(_service.Export(ChromeXml));
-            File.Delete(_service.Export(MobileXml));
+            _service.DeleteExport(ChromeXml);
+            _service.DeleteExport(MobileXml);
             File.Delete(_service.WorkFile("imports.log"));
             Assert.Equal("/GSuite/IndexAsync", Get("/GSuite/ChomeOSDevicesToXML?username=admin").Headers.Location.ToString());
-            var rows = ServiceFixture.Rows(_service.Export(ChromeXml));
+            var rows = _service.ExportRows(ChromeXml);
             Assert.Equal(new[] { "cr01 1", "cr02 0" }, rows.Select(r => r.Attribute("tSID").Value + " " + r.Attribute("AnnotatedLocation").Value));
-            Assert.Equal(2, ServiceFixture.Rows(_service.Export(MobileXml)).Count);
+            Assert.Equal(2, _service.ExportRows(MobileXml).Count);
             Assert.Equal("Import program: /RuleID 46\nImport program: /RuleID 47\n", File.ReadAllText(_service.WorkFile("imports.log")));
             Assert.Equal("The User Name is required.", (string)Read(Get("/GSuite/ChomeOSDevicesToXML"))["message"]);
         }
@@ -131,18 +131,18 @@ namespace Tests
         [Fact]
         public void DirectoryMobileDevicesToXmlWritesTheFile()
         {
-            File.Delete(_service.Export(MobileXml));
+            _service.DeleteExport(MobileXml);
             Assert.True((bool)Post("/GoogleDirectory/MobileDevicesToXML", "\"admin\"")["Result"]);
-            Assert.Equal(2, ServiceFixture.Rows(_service.Export(MobileXml)).Count);
+            Assert.Equal(2, _service.ExportRows(MobileXml).Count);
         }
 
         [Fact]
         public void DirectoryChromeOsDevicesToXmlWritesTheFileAndRunsImport46()
         {
-            File.Delete(_service.Export(ChromeXml));
+            _service.DeleteExport(ChromeXml);
             File.Delete(_service.WorkFile("imports.log"));
             Assert.True((bool)Post("/GoogleDirectory/ChomeOSDevicesToXML", "\"admin\"")["Result"]);
-            Assert.Equal(2, ServiceFixture.Rows(_service.Export(ChromeXml)).Count);
+            Assert.Equal(2, _service.ExportRows(ChromeXml).Count);
             Assert.Equal("Import program: /RuleID 46\n", File.ReadAllText(_service.WorkFile("imports.log")));
         }
 

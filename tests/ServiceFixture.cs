@@ -49,9 +49,20 @@ namespace Tests
             return Path.Combine(Work, name);
         }
 
-        public string Export(string name)
+        /// <summary>
+        /// Removes an export, which the service writes in its working folder under its Windows name.
+        /// </summary>
+        public void DeleteExport(string name)
         {
-            return WorkFile(@"C:\Program Files (x86)\Vector\ConnectServer\Import\ExternalData\" + name);
+            foreach (var path in Directory.GetFiles(Work, "*" + name))
+            {
+                File.Delete(path);
+            }
+        }
+
+        public IList<XElement> ExportRows(string name)
+        {
+            return Rows(Directory.GetFiles(Work, "*" + name).Single());
         }
 
         public static IList<XElement> Rows(string path)
