@@ -58,7 +58,7 @@ namespace ADODB
                     new XElement(s + "datatype", new XAttribute(dt + "type", "string"), new XAttribute(rs + "dbtype", "str"), new XAttribute(dt + "maxLength", f.DefinedSize)))),
                 new XElement(s + "extends", new XAttribute("type", "rs:rowbase")));
             var data = new XElement(rs + "data", _rows.Select(r => new XElement(z + "row",
-                Fields.Where((f, i) => r[i] != null).Select(f => new XAttribute(f.Name, r[f._index])))));
+                Fields.Where(f => r[f._index] != null).Select(f => new XAttribute(f.Name, r[f._index])))));
             new XElement("xml", new XAttribute(XNamespace.Xmlns + "s", s), new XAttribute(XNamespace.Xmlns + "dt", dt),
                 new XAttribute(XNamespace.Xmlns + "rs", rs), new XAttribute(XNamespace.Xmlns + "z", z),
                 new XElement(s + "Schema", new XAttribute("id", "RowsetSchema"), schema), data).Save(path);

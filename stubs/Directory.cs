@@ -35,6 +35,10 @@ namespace Google.Apis.Admin.Directory.directory_v1
 
     public abstract class DirectoryListRequest
     {
+        public enum ProjectionEnum { Full }
+
+        public ProjectionEnum? Projection { get; set; }
+
         public string Customer { get; set; }
         public int? MaxResults { get; set; }
         public string Fields { get; set; }
@@ -56,10 +60,8 @@ namespace Google.Apis.Admin.Directory.directory_v1
         public class ListRequest : DirectoryListRequest
         {
             public enum OrderByEnum { DeviceId }
-            public enum ProjectionEnum { Full }
 
             public OrderByEnum? OrderBy { get; set; }
-            public ProjectionEnum? Projection { get; set; }
 
             public MobileDevices Execute()
             {
@@ -78,10 +80,8 @@ namespace Google.Apis.Admin.Directory.directory_v1
         public class ListRequest : DirectoryListRequest
         {
             public enum OrderByEnum { SerialNumber }
-            public enum ProjectionEnum { Full }
 
             public OrderByEnum? OrderBy { get; set; }
-            public ProjectionEnum? Projection { get; set; }
 
             public ChromeOsDevices Execute()
             {
@@ -100,10 +100,8 @@ namespace Google.Apis.Admin.Directory.directory_v1
         public class ListRequest : DirectoryListRequest
         {
             public enum OrderByEnum { Email }
-            public enum ProjectionEnum { Full }
 
             public OrderByEnum? OrderBy { get; set; }
-            public ProjectionEnum? Projection { get; set; }
 
             public Users Execute()
             {

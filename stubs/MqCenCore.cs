@@ -100,16 +100,13 @@ namespace MqCenCore
 
     public class VNTokenMgr
     {
-        private static readonly Dictionary<string, string> _tokens = new Dictionary<string, string>();
-
         /// <summary>
-        /// Makes the SSO token for the signed-in user and keeps it for the logon page.
+        /// Makes the SSO token for the signed-in user; the stand-in only logs it.
         /// </summary>
         public static string Generate(HttpRequestBase request)
         {
             string user = request.RequestContext.HttpContext.User.Identity.Name;
             string token = Guid.NewGuid().ToString("N");
-            _tokens[user] = token;
             MqEventLog.LogWarning("SSO token for " + user + ": " + token);
             return token;
         }
