@@ -134,6 +134,7 @@ namespace Tests
             _service.DeleteExport(MobileXml);
             Assert.True((bool)Post("/GoogleDirectory/MobileDevicesToXML", "\"admin\"")["Result"]);
             Assert.Equal(2, _service.ExportRows(MobileXml).Count);
+            Assert.Equal("The User Name is required", (string)Post("/GoogleDirectory/MobileDevicesToXML", "\"\"")["ErrorCodes"][0]["Messages"].Single());
         }
 
         [Fact]

@@ -16,6 +16,12 @@ namespace Tests
     /// </summary>
     public class PartTests
     {
+        private class Reading
+        {
+            public string DeviceId { get; set; }
+            public List<int> Levels { get; set; }
+        }
+
         [Fact]
         public void ConverterWritesItsRulesAndReplacesAnEarlierExport()
         {
@@ -33,14 +39,25 @@ namespace Tests
             Assert.Equal(new[] { "ab123 3 Chromebook", "cd4 0 " }, rows.Select(r => r.Attribute("tSID").Value + " " + r.Attribute("AnnotatedLocation").Value + " " + r.Attribute("Model").Value));
             converter.ConvertToVNXML("converter.xml", devices.Take(1).ToList());
             Assert.Single(ServiceFixture.Rows("converter.xml"));
+            converter.ConvertToVNXML("converter.xml", new List<Reading> { new Reading { DeviceId = "r1", Levels = new List<int> { 3 } } });
+            Assert.Equal("r1", ServiceFixture.Rows("converter.xml").Single().Attribute("tSID").Value);
         }
 
         [Fact]
-        public async Task EFDataStoreDeletesWhatItStored()
+        public void ConverterHandsOnTheErrorWhenNothingIsWritten()
+        {
+            Assert.ThrowsAny<System.Exception>(() => new Converter(null).ConvertToVNXML("empty.xml", new List<ChromeOsDevice>()));
+        }
+
+        [Fact]
+        public async Task EFDataStoreDeletesAndClearsWhatItStored()
         {
             var store = new EFDataStore();
             await store.StoreAsync("part-test", "value");
             await store.DeleteAsync<string>("part-test");
+            Assert.Null(await store.GetAsync<string>("part-test"));
+            await store.StoreAsync("part-test", "value");
+            await store.ClearAsync();
             Assert.Null(await store.GetAsync<string>("part-test"));
         }
 

@@ -25,8 +25,8 @@ namespace GSuiteImporter
             _VNProject = project;
         }
         /// <summary>
-        /// An empty list throws at the first element and is only logged, so no file is written; a
-        /// null item later throws inside the loop and the whole export is lost.
+        /// An empty list throws at the first element and a null item later throws inside the loop;
+        /// the error is logged and handed to the caller, and no file is written.
         /// </summary>
         public void ConvertToVNXML<T>(string outputFileName, IList<T> sourceObject)
         {
@@ -70,7 +70,7 @@ namespace GSuiteImporter
                             if (val.GetType().Name.Contains("List"))
                             {
                                 var strVal = String.Empty;
-                                var firstItem = ((IEnumerable<object>)prop.GetValue(obj)).FirstOrDefault();
+                                var firstItem = ((System.Collections.IEnumerable)prop.GetValue(obj)).Cast<object>().FirstOrDefault();
                                 if (TryCast(firstItem, out strVal))
                                 {
                                     rs.Fields[prop.Name].Value = firstItem.ToString();
@@ -152,6 +152,7 @@ namespace GSuiteImporter
             catch (Exception ex)
             {
                 MqEventLog.LogError(ex);
+                throw;
             }
         }
 

@@ -36,9 +36,7 @@ namespace GSuiteImporter
             MqEventLog.LogError("ClearAsync: ");
             await Task.Run(() =>
             {
-                // Sets the list to null rather than emptying it, so later calls fail until a new
-                // EFDataStore is created.
-                SessionGsuite.Credentials = null;
+                SessionGsuite.Credentials.Clear();
 
             });
         }

@@ -8,8 +8,8 @@ namespace GSuiteImporter
     public class ImportTool
     {
         /// <summary>
-        /// Fixed install location; the tool must exist there or Process.Start throws and the error
-        /// is only logged.
+        /// Fixed install location; the tool must exist there or Process.Start throws, and the error
+        /// is logged and handed to the caller.
         /// </summary>
         private const string _path = @"C:\Program Files (x86)\Vector\ConnectTools\";
         private const string _fileName = "MqAccounts.exe";
@@ -39,6 +39,7 @@ namespace GSuiteImporter
             catch (Exception ex)
             {
                 MqEventLog.LogError(ex.Message);
+                throw;
             }
         }
 

@@ -92,7 +92,6 @@ namespace ServiceCensusCore.Controllers
             OperationResult result = new OperationResult();
             try
             {
-                bravovioUser = "admin";
                 if (!string.IsNullOrEmpty(bravovioUser))
                 {
                     this.initialize(bravovioUser);

@@ -39,7 +39,7 @@ namespace ServiceCensusCore.Controllers
             return Redirect("/connectadmin00/logon.asp?" + parm.ToString());
         }
 
-        public async void GetUser()
+        public async System.Threading.Tasks.Task GetUser()
         {
             HttpClient httpClient = new HttpClient();
             var cookies = Request.GetOwinContext().Request.Cookies;
