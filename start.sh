@@ -5,7 +5,7 @@
 set -e
 cd "$(dirname "$0")"
 [ "$1" = --no-build ] || dotnet build Backend.slnx -v q -nologo
-ROOT=$PWD/002_ServiceCensusCoreControllers
+ROOT=$PWD/ServiceCensusCore
 WORK=$PWD/work
 pkill -f "socket=tcp:127.0.0.1:9000" || true
 pkill -f "nginx -c .*/work/nginx.conf" || true
