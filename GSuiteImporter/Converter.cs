@@ -49,19 +49,17 @@ namespace GSuiteImporter
                 {
                     // Every column is 255-character text, so a longer value can fail the
                     // assignment and abort the whole export.
-                    rs.Fields.Append((object)prop.Name, DataTypeEnum.adVarChar, 255, FieldAttributeEnum.adFldUnspecified);
+                    rs.Fields.Append(prop.Name, DataTypeEnum.adVarChar, 255, FieldAttributeEnum.adFldUnspecified);
                 }
                 // Opening with a file name before any Save builds an in-memory recordset from the
                 // appended fields; the name is reused as the Save target.
-                rs.Open((object)outputFileName, Missing.Value, CursorTypeEnum.adOpenUnspecified, LockTypeEnum.adLockUnspecified, -1);
-                int count = 0;
+                rs.Open(outputFileName, Missing.Value, CursorTypeEnum.adOpenUnspecified, LockTypeEnum.adLockUnspecified, -1);
                 foreach (var record in sourceObject)
                 {
-                    object obj = (object)record;
                     rs.AddNew(Missing.Value, Missing.Value);
                     foreach (var prop in objListArray)
                     {
-                        var val = prop.GetValue(obj);
+                        var val = prop.GetValue(record);
                         if (val != null)
                         {
                             // Lists are detected by type name, so any type whose name contains
@@ -70,7 +68,7 @@ namespace GSuiteImporter
                             if (val.GetType().Name.Contains("List"))
                             {
                                 var strVal = String.Empty;
-                                var firstItem = ((System.Collections.IEnumerable)prop.GetValue(obj)).Cast<object>().FirstOrDefault();
+                                var firstItem = ((System.Collections.IEnumerable)val).Cast<object>().FirstOrDefault();
                                 if (TryCast(firstItem, out strVal))
                                 {
                                     rs.Fields[prop.Name].Value = firstItem.ToString();
@@ -103,7 +101,7 @@ namespace GSuiteImporter
                                         // Matches the cleaned text against Short_Name in the
                                         // project's Location choice list and stores the choice ID,
                                         // or 0 when nothing matches.
-                                        var choice = (ChoiceValue)_VNProject.Fields.GetFieldByName("Location").GetChoiceList().MatchValue("Short_Name", strValue).ToList().FirstOrDefault();
+                                        var choice = (ChoiceValue)_VNProject.Fields.GetFieldByName("Location").GetChoiceList().MatchValue("Short_Name", strValue).FirstOrDefault();
                                         if (choice == null)
                                         {
                                             MqEventLog.LogWarning("choice is null: ", MqEventLog.EventLogLevel.ProcessStepComplete);
@@ -140,13 +138,12 @@ namespace GSuiteImporter
 
                     }
                     rs.Update(Missing.Value, Missing.Value);
-                    count++;
                 }
                 // Save writes to the same path given to Open and fails on an existing file, so the
                 // previous export's file is removed first.
                 System.IO.File.Delete(outputFileName);
                 rs.Save(outputFileName, PersistFormatEnum.adPersistXML);
-                MqEventLog.LogWarning("outputFileName:" + outputFileName.ToString());
+                MqEventLog.LogWarning("outputFileName:" + outputFileName);
 
             }
             catch (Exception ex)

@@ -117,8 +117,7 @@ namespace ServiceCensusCore.Controllers
                     });
                     _manager = new Manager(SessionResources.GSuiteCredentials.API_DirectoryCustomerId, SessionResources.GSuiteCredentials.API_DirectoryKEY);
 
-                    var mDevices = await _manager.GetMobileDevices(ds);
-                    mobileDevices = mDevices;
+                    mobileDevices = await _manager.GetMobileDevices(ds);
                     _converter = new Converter(SessionResources.CensusSession.CurrentProject);
                     _converter.ConvertToVNXML<MobileDevice>(_strPath + "MobileDevices\\MobileDevices.xml", mobileDevices);
 
@@ -168,11 +167,10 @@ namespace ServiceCensusCore.Controllers
                         });
                         _manager = new Manager(SessionResources.GSuiteCredentials.API_DirectoryCustomerId, SessionResources.GSuiteCredentials.API_DirectoryKEY);
 
-                        var ChromeDevices = await _manager.GetChromeOsDevices(service);
-                        var mDevices = await _manager.GetMobileDevices(service);
-                        mobileDevices = mDevices;
+                        var chromeDevices = await _manager.GetChromeOsDevices(service);
+                        mobileDevices = await _manager.GetMobileDevices(service);
                         _converter = new Converter(SessionResources.CensusSession.CurrentProject);
-                        _converter.ConvertToVNXML<ChromeOsDevice>(_strPath + @"ChromeOsDevices\ChomeOSDevices.xml", ChromeDevices);
+                        _converter.ConvertToVNXML<ChromeOsDevice>(_strPath + @"ChromeOsDevices\ChomeOSDevices.xml", chromeDevices);
                         _converter.ConvertToVNXML<MobileDevice>(_strPath + "MobileDevices\\MobileDevices.xml", mobileDevices);
                         await _importTool.Run("46");
                         await _importTool.Run("47");

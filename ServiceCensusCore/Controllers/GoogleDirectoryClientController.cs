@@ -67,8 +67,7 @@ namespace ServiceCensusCore.Controllers
             OperationResult<IList<GoogleData.User>> result = new OperationResult<IList<GoogleData.User>>();
 
             this.initialize("admin");
-            IList<GoogleData.User> usersResult = _manager.GetUsers();
-            result.Data = usersResult;
+            result.Data = _manager.GetUsers();
 
             return result;
         }
@@ -80,8 +79,7 @@ namespace ServiceCensusCore.Controllers
 
             this.initialize(bravovioUser);
 
-            IList<GoogleData.ChromeOsDevice> tempResult = await _manager.GetChromeOsDevices();
-            result.Data = tempResult;
+            result.Data = await _manager.GetChromeOsDevices();
 
             return result;
         }
