@@ -5,7 +5,7 @@ using Google.Apis.Admin.Directory.directory_v1;
 namespace GSuiteImporter
 {
     /// <summary>
-    /// Plain data shape with token-style properties; IdToken is an int and Scope an enum type.
+    /// Plain data shape with token-style properties; IdToken is an int and Scope a DirectoryService.Scope.
     /// </summary>
     public class TokenResponse
     {
